@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using FluffyUnderware.Curvy.Controllers;
 
 // Class representing a ship object, controlled in 3D space
 // using Curvy Library

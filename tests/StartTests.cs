@@ -1,0 +1,184 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The start (GameManager and the menus) and loading a level to Engage, booted from scene 0 through
+/// player/'s scene registration.
+/// </summary>
+public class StartTests
+{
+    static GameManager Boot(string dataPath)
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
+        EngineHost.Reset();
+        // The lowest quality gives the smallest planet textures
+        QualitySettings.SetQualityLevel(0);
+        global::Boot.RegisterScenes();
+        SceneManager.LoadScene(0);
+        for (int i = 0; i < 30 && !global::Boot.IsLoaded(); i++)
+        {
+            EngineHost.RunFrame(0.1f);
+        }
+        return PreloadScene.GameManager;
+    }
+
+    static string NewDataPath()
+    {
+        return Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+    }
+
+    static Transform Panel(GameManager gm, string name)
+    {
+        return gm.MenuCanvas.transform.Find(name);
+    }
+
+    /// <summary>
+    /// Runs frames until the planet is whole and the loading button reads Engage. The texture jobs
+    /// run on threads, so the frames leave them time.
+    /// </summary>
+    static void RunUntilLoaded(GameManager gm)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!(gm.guiManager.IsLoadingPanelShowing() && gm.guiManager.IsLoaded()) && clock.Elapsed.TotalSeconds < 600)
+        {
+            EngineHost.RunFrame(0.25f);
+            Thread.Sleep(20);
+        }
+        Assert.True(gm.guiManager.IsLoaded(), "the level did not load");
+    }
+
+    [Fact]
+    public void Boot_FromSplash_ShowsMainMenu()
+    {
+        GameManager gm = Boot(NewDataPath());
+
+        Assert.NotNull(gm.GameStateManager);
+        Assert.Equal(Game_State.StartMenus, gm.GameStateManager.GameState);
+        Transform mainMenu = Panel(gm, "MainMenuPanel");
+        Assert.True(mainMenu.gameObject.activeSelf);
+        // A new player has not started, so Continue is left out
+        Assert.False(mainMenu.Find("ContinueButton").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CustomLevel_ChangedAndSaved_IsReadBackAfterRestart()
+    {
+        string dataPath = NewDataPath();
+        GameManager gm = Boot(dataPath);
+        gm.OnCustomGame();
+        Slider radius = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/planetRadiusSlider").GetComponent<Slider>();
+        Slider ships = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/initialShipCountSlider").GetComponent<Slider>();
+        float newRadius = radius.value == radius.maxValue ? radius.minValue : radius.maxValue;
+        float newShips = ships.value == ships.minValue ? ships.minValue + 1 : ships.minValue;
+        radius.value = newRadius;
+        ships.value = newShips;
+        gm.OnCustomSave();
+
+        gm = Boot(dataPath);
+        gm.OnCustomGame();
+        radius = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/planetRadiusSlider").GetComponent<Slider>();
+        ships = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/initialShipCountSlider").GetComponent<Slider>();
+        Assert.Equal(newRadius, radius.value);
+        Assert.Equal(newShips, ships.value);
+        Assert.Equal((int)newShips, gm.levelManager.GetCustomLevel().StateMedium.initialShipCount);
+    }
+
+    [Fact]
+    public void Level1_LoadsToEngage_WithTargetsPopulationAndShips()
+    {
+        GameManager gm = Boot(NewDataPath());
+        gm.OnNewGame();
+        Panel(gm, "NewGamePanel").Find("DifficultySlider").GetComponent<Slider>().value = (int)Game_Difficulty.Hard;
+        Panel(gm, "NewGamePanel").Find("TutorialToggle").GetComponent<Toggle>().isOn = false;
+        gm.OnNewGameStart();
+        // Level 1 opens with its cutscene
+        Assert.Equal(Game_State.CutScene, gm.GameStateManager.GameState);
+
+        RunUntilLoaded(gm);
+
+        Assert.Equal(Game_State.Loading, gm.GameStateManager.GameState);
+        Level level = gm.levelManager.GetLevel(1);
+        LevelState state = level.GetLevelState(Game_Difficulty.Hard);
+        GTFormation formation = new GTFormations().FindFormation(level.Formation);
+
+        // Ground targets on the surface, one for each place of the formation
+        Assert.Equal(formation.SiloCount(), gm.GroundTargets.Count(g => g.IsSilo()));
+        Assert.Equal(formation.CityCount(), gm.GroundTargets.Count(g => g.IsCity));
+        Assert.Equal(formation.TechCount(), gm.GroundTargets.Count(g => g.IsTech));
+        foreach (GroundTarget gt in gm.GroundTargets)
+        {
+            Assert.Equal(level.PlanetRadius, gt.SiloClone.transform.position.magnitude, 3);
+            Assert.Equal(state.GTShieldLayers, gt.GetCurrentShieldLayers());
+        }
+
+        // Population counted and shown
+        Assert.True(gm.GroundTargets.Where(g => g.IsCity).All(g => g.StartingPopulation > 0));
+        double population = gm.GroundTargets.Sum(g => g.StartingPopulation);
+        Transform loading = Panel(gm, "LoadingPanel");
+        Assert.Equal("Population : " + population, loading.Find("TextPopulation").GetComponent<TextMeshProUGUI>().text);
+
+        // Ships on their orbit, kept apart
+        Assert.Equal(state.initialShipCount, gm.Ships.Count);
+        foreach (Ship ship in gm.Ships)
+        {
+            Assert.Equal(level.PlanetRadius + GameManager.ShipOrbitHeight, ship.Trackable.Location().magnitude, 3);
+            Assert.True(StaticLogic.CheckSafeShipLocation(ship.Trackable.UnitLocation(), gm.Ships.Where(s => s != ship).ToList(), GameManager.MinShipAngle));
+        }
+        Assert.Equal("Engage", loading.Find("LoadingButton/LoadingButText").GetComponent<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void LevelFailingValidate_ShowsPopup()
+    {
+        GameManager gm = Boot(NewDataPath());
+        gm.levelManager.GetLevel(2).StateEasy.ShipAmmo = -1;
+
+        gm.OnLevelButton(2);
+
+        Assert.True(gm.guiManager.IsPopUp());
+        Assert.Contains("Level 2", Panel(gm, "PopupPanel").Find("PopupPanelText").GetComponent<TextMeshProUGUI>().text);
+        Assert.True(Panel(gm, "MainMenuPanel").gameObject.activeSelf);
+        Assert.False(gm.guiManager.IsLoadingPanelShowing());
+    }
+
+    [Fact]
+    public void Engage_ShowsHUDWithUnlockedPowerUps()
+    {
+        GameManager gm = Boot(NewDataPath());
+        // With the tutorial toggle on (a new player's default), New Game plays the tutorial, which
+        // unlocks Overdrive only
+        gm.OnNewGame();
+        gm.OnNewGameStart();
+        RunUntilLoaded(gm);
+
+        gm.OnEngage();
+        EngineHost.RunFrame(0.1f);
+
+        Assert.Equal(Game_State.Playing, gm.GameStateManager.GameState);
+        Assert.False(gm.guiManager.IsLoadingPanelShowing());
+        Transform rightHUD = Panel(gm, "RightHUDPanel");
+        Transform pups = rightHUD.Find("Canvas/PUPPanel");
+        Assert.True(rightHUD.gameObject.activeSelf);
+        Assert.True(pups.Find("PanelOverdrive").gameObject.activeSelf);
+        Assert.False(pups.Find("PanelEMP").gameObject.activeSelf);
+        Assert.False(pups.Find("PanelFFDisruptor").gameObject.activeSelf);
+        Assert.False(pups.Find("PanelHack").gameObject.activeSelf);
+        Assert.False(pups.Find("PanelAutomatic").gameObject.activeSelf);
+        Assert.False(rightHUD.Find("ExtendButton").gameObject.activeSelf);
+        // A HUD button for each ground target and ship
+        Transform hud = Panel(gm, "LeftHUDPanel").Find("Canvas");
+        Assert.Equal(gm.GroundTargets.Count, hud.Find("PanelCity").childCount + hud.Find("PanelSilo").childCount + hud.Find("PanelTech").childCount);
+        Assert.Equal(gm.Ships.Count, hud.Find("PanelBaddy").childCount);
+        // The unlocked power-up is explained
+        Assert.True(gm.guiManager.IsInfoShowing());
+        Assert.Equal("Overdrive", Panel(gm, "InfoPanel").Find("TextInfoHeader").GetComponent<TextMeshProUGUI>().text);
+    }
+}
