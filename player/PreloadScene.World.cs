@@ -39,17 +39,20 @@ public static partial class PreloadScene
         sunLight.transform.rotation = Quaternion.Euler(30f, -40f, 0f);
         gm.SunLight = sunLight;
 
-        GameObject planetManagerGO = Obj(root, "PlanetManager");
+        // PlanetManager.Cleanup uses up its object, so each level gets a copy of this one (layers
+        // and suns within)
+        GameObject planetManagerGO = Prefab("PlanetManager");
         Transform planetLayer = Obj(planetManagerGO.transform, "PlanetLayer").transform;
         Obj(planetLayer, "CloudLayer");
         Obj(planetLayer, "AtmosLayer").AddComponent<AtmosphereRenderer>().material = Mat("PAS/Atmosphere", Color.white);
         Obj(planetManagerGO.transform, "EffectsLayer");
         PlanetManager planetManager = planetManagerGO.AddComponent<PlanetManager>();
-        Transform suns = Obj(root, "Suns").transform;
+        Transform suns = Obj(planetManagerGO.transform, "Suns").transform;
         planetManager.RedSun = Obj(suns, "RedSun", typeof(MeshRenderer));
         planetManager.YellowSun = Obj(suns, "YellowSun", typeof(MeshRenderer));
         planetManager.WhiteSun = Obj(suns, "WhiteSun", typeof(MeshRenderer));
-        gm.planetManager = planetManager;
+        gm.PlanetManagerPrefab = planetManagerGO;
+        gm.planetManager = Object.Instantiate(planetManagerGO, root).GetComponent<PlanetManager>();
 
         gm.Moon = Obj(root, "Moon");
         gm.Moon.transform.position = new Vector3(35f, 12f, 45f);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Rewired;
 using UnityEngine;
@@ -41,7 +40,7 @@ using FluffyUnderware.Curvy.Controllers;
 ///   HUD:           OnPUPButton(name) on each power-up button, OnExtendButton on the extend button,
 ///                  OnMainMenu on the HUD menu's main menu button
 /// </summary>
-public class GameManager : MonoBehaviour
+public partial class GameManager : MonoBehaviour
 {
     public Canvas MenuCanvas;
     public GUIManager guiManager;
@@ -139,6 +138,8 @@ public class GameManager : MonoBehaviour
 
         // Initialise finds the panels, so it comes before the custom songs and the tutorial toggle
         guiManager.Initialise(MenuCanvas, playerProgress.HasStarted());
+        // The scene keeps the loading panel active for Initialise to find its button; the main menu shows alone
+        guiManager.ShowLoadingPanel(false);
         guiManager.InitCustomGameSongs(audioManager.GetInGameSongNames());
         guiManager.RefreshTutorialToggle(playerProgress.HasCompleted(LevelManager.TUTORIAL_LEVEL));
     }
@@ -172,6 +173,7 @@ public class GameManager : MonoBehaviour
                 LoadLevel();
             }
         }
+        UpdatePlay();
     }
 
     #region Menus ==========================================================
@@ -545,6 +547,7 @@ public class GameManager : MonoBehaviour
         QueueInfo(PowerUpManager.PUP_Hack, GUIManager.Info_Hack);
         QueueInfo(PowerUpManager.PUP_Automatic, GUIManager.Info_Automation);
         ShowNextInfo();
+        StartPlay();
     }
 
     private void QueueInfo(string pupName, string infoCode)
@@ -567,56 +570,69 @@ public class GameManager : MonoBehaviour
 
     public void OnGameWonNext()
     {
+        PlayGameWonNext();
     }
 
     public void OnNextLevel()
     {
+        PlayNextLevel();
     }
 
     public void OnRetry()
     {
+        PlayRetry();
     }
 
     public void OnMainMenu()
     {
+        PlayMainMenu();
     }
 
     public void OnPUPButton(string name)
     {
+        PlayPUPButton(name);
     }
 
     public void OnExtendButton()
     {
+        PlayPUPButton(PowerUpManager.TargetExtension);
     }
     #endregion Level
 
     #region Events ==========================================================
     private void OnHUDGTEvent(int GTID)
     {
+        PlayHUDGTEvent(GTID);
     }
 
     private void OnHUDShipEvent(int ShipID)
     {
+        PlayHUDShipEvent(ShipID);
     }
 
     private void OnEnergyChanged()
     {
+        PlayEnergyChanged();
     }
 
     private void OnShieldsDisruptionComplete()
     {
+        powerUpManager.Deactivate();
     }
 
     private void OnHackComplete()
     {
+        powerUpManager.Deactivate();
     }
 
     private void OnSelectedChanged()
     {
+        PlaySelectedChanged();
     }
 
     private void OnNotifyCharged()
     {
+        PlayNotifyCharged();
     }
     #endregion Events
 }

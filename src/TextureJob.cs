@@ -24,6 +24,10 @@ public class TextureJob
     const float LandShine = 0.12f;
     // Steepness of the normal map built from the height map.
     const float BumpStrength = 4f;
+    // Cells of the grid the storm's swirl is worked out on, along each edge of a side.
+    const int StormCells = 16;
+    // The shift per unit of spin and of storm slope, in the units of a side's half width.
+    const float SwirlStrength = 0.1f;
 
     TextureJobType jobType;
     SphereSide side;
@@ -151,28 +155,58 @@ public class TextureJob
 
     void ComputeCloud()
     {
-        float step = 0.01f;
         // Storms are swirls around the peaks and pits of a coarser copy of the noise (larger for a
         // larger storm size): the cloud noise is read shifted along the storm's contour lines, so
-        // it winds round their centres, the further the stronger the spin.
+        // it winds round their centres, the stronger the spin the further. The storm is coarse, so
+        // its shift is worked out on a grid of StormCells by StormCells cells over the side and
+        // blended in between: four noise reads per grid point instead of per pixel, and a shift
+        // that changes smoothly from pixel to pixel. Grid points on an edge lie where those of
+        // the next side do, so the sides meet without a seam.
         float stormScale = 100f * Math.Max(0.01f, 1f - stormSize);
+        var swirls = new Vector3[(StormCells + 1) * (StormCells + 1)];
+        for (int j = 0, i = 0; j <= StormCells; j++)
+        {
+            for (int k = 0; k <= StormCells; k++, i++)
+            {
+                swirls[i] = StormSwirl(PlanetGenerator.Determine3DUnitPosition(side.Side, StormCells, k, j), stormScale);
+            }
+        }
+
         for (int y = 0; y < resolution && !isCancelled; y++)
         {
+            float gridY = (float)y * StormCells / (resolution - 1);
+            int j = Math.Min((int)gridY, StormCells - 1);
+            float ty = gridY - j;
             for (int x = 0; x < resolution; x++)
             {
-                Vector3 unit = PlanetGenerator.Determine3DUnitPosition(side.Side, resolution - 1, x, y);
-                Vector3 p = unit * stormScale;
-                float storm = noise1.GetNoise(p.x, p.y, p.z);
-                var slope = new Vector3(noise1.GetNoise(p.x + step * stormScale, p.y, p.z) - storm,
-                    noise1.GetNoise(p.x, p.y + step * stormScale, p.z) - storm,
-                    noise1.GetNoise(p.x, p.y, p.z + step * stormScale) - storm) / step;
-                Vector3 swirl = Vector3.Cross(unit.normalized, slope) * (stormSpinStrength * 0.5f);
+                float gridX = (float)x * StormCells / (resolution - 1);
+                int k = Math.Min((int)gridX, StormCells - 1);
+                float tx = gridX - k;
+                int corner = j * (StormCells + 1) + k;
+                Vector3 swirl = Vector3.Lerp(Vector3.Lerp(swirls[corner], swirls[corner + 1], tx),
+                    Vector3.Lerp(swirls[corner + StormCells + 1], swirls[corner + StormCells + 2], tx), ty);
 
+                Vector3 unit = PlanetGenerator.Determine3DUnitPosition(side.Side, resolution - 1, x, y);
                 Vector3 pos = (unit + swirl) * 100f;
                 float cloud = noise1.GetNoise(pos.x, pos.y, pos.z) * 0.5f + 0.5f;
                 albedo[y * resolution + x] = coloring.Evaluate(cloud);
             }
         }
+    }
+
+    /// <summary>
+    /// The shift at a grid point: along the storm's contour line there (across its slope, which
+    /// is measured over one grid cell), scaled by the spin.
+    /// </summary>
+    Vector3 StormSwirl(Vector3 unit, float stormScale)
+    {
+        float step = 2f / StormCells;
+        Vector3 p = unit * stormScale;
+        float storm = noise1.GetNoise(p.x, p.y, p.z);
+        var slope = new Vector3(noise1.GetNoise(p.x + step * stormScale, p.y, p.z) - storm,
+            noise1.GetNoise(p.x, p.y + step * stormScale, p.z) - storm,
+            noise1.GetNoise(p.x, p.y, p.z + step * stormScale) - storm) / step;
+        return Vector3.Cross(unit.normalized, slope) * (stormSpinStrength * SwirlStrength);
     }
 
     void ComputeBump()

@@ -66,6 +66,7 @@ public class StartTests
         Assert.True(mainMenu.gameObject.activeSelf);
         // A new player has not started, so Continue is left out
         Assert.False(mainMenu.Find("ContinueButton").gameObject.activeSelf);
+        Assert.False(gm.guiManager.IsLoadingPanelShowing());
     }
 
     [Fact]

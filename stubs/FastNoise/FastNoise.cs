@@ -3,6 +3,7 @@
 // library's documented settings; the hashing and scaling are this file's own. GetNoise reads only
 // the instance's settings, so separate instances may be used on separate threads.
 using System;
+using System.Runtime.CompilerServices;
 
 public class FastNoise
 {
@@ -123,11 +124,20 @@ public class FastNoise
         return total > 0f ? sum / total : 0f;
     }
 
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
     static uint Hash(int seed, int x, int y, int z)
     {
         unchecked
         {
-            uint h = (uint)seed * 0x9E3779B1u ^ (uint)x * 0x8DA6B343u ^ (uint)y * 0xD8163841u ^ (uint)z * 0xCB1AB31Fu;
+            return Mix((uint)seed * 0x9E3779B1u ^ (uint)x * 0x8DA6B343u ^ (uint)y * 0xD8163841u ^ (uint)z * 0xCB1AB31Fu);
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    static uint Mix(uint h)
+    {
+        unchecked
+        {
             h ^= h >> 16;
             h *= 0x7FEB352Du;
             h ^= h >> 15;
@@ -237,27 +247,34 @@ public class FastNoise
     }
 
     /// <summary>
-    /// Value noise blended by cubic curves through four lattice values on each axis.
+    /// Value noise blended by cubic curves through four lattice values on each axis. The 64 lattice
+    /// values hash as Hash does, with each axis's part of the hash worked out once.
     /// </summary>
     static float Cubic(int s, float x, float y, float z)
     {
         int x1 = Floor(x), y1 = Floor(y), z1 = Floor(z);
         float u = x - x1, v = y - y1, w = z - z1;
-        Span<float> zs = stackalloc float[4];
-        Span<float> ys = stackalloc float[4];
-        Span<float> xs = stackalloc float[4];
-        for (int dz = 0; dz < 4; dz++)
+        unchecked
         {
-            for (int dy = 0; dy < 4; dy++)
+            uint hs = (uint)s * 0x9E3779B1u;
+            uint hx0 = (uint)(x1 - 1) * 0x8DA6B343u, hx1 = (uint)x1 * 0x8DA6B343u;
+            uint hx2 = (uint)(x1 + 1) * 0x8DA6B343u, hx3 = (uint)(x1 + 2) * 0x8DA6B343u;
+            Span<float> zs = stackalloc float[4];
+            Span<float> ys = stackalloc float[4];
+            for (int dz = 0; dz < 4; dz++)
             {
-                for (int dx = 0; dx < 4; dx++)
-                    xs[dx] = HashValue(Hash(s, x1 + dx - 1, y1 + dy - 1, z1 + dz - 1));
-                ys[dy] = CubicBlend(xs[0], xs[1], xs[2], xs[3], u);
+                uint hz = hs ^ (uint)(z1 + dz - 1) * 0xCB1AB31Fu;
+                for (int dy = 0; dy < 4; dy++)
+                {
+                    uint h = hz ^ (uint)(y1 + dy - 1) * 0xD8163841u;
+                    ys[dy] = CubicBlend(HashValue(Mix(h ^ hx0)), HashValue(Mix(h ^ hx1)), HashValue(Mix(h ^ hx2)),
+                        HashValue(Mix(h ^ hx3)), u);
+                }
+                zs[dz] = CubicBlend(ys[0], ys[1], ys[2], ys[3], v);
             }
-            zs[dz] = CubicBlend(ys[0], ys[1], ys[2], ys[3], v);
+            // Blends of blends rarely come near -1..1; this scale brings them to about that range.
+            return CubicBlend(zs[0], zs[1], zs[2], zs[3], w) * 0.75f;
         }
-        // Blends of blends rarely come near -1..1; this scale brings them to about that range.
-        return CubicBlend(zs[0], zs[1], zs[2], zs[3], w) * 0.75f;
     }
 
     static float CubicBlend(float a, float b, float c, float d, float t)
