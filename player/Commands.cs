@@ -256,7 +256,65 @@ public static class Commands
                 }
             }
         }
+        if (gm.GameStateManager.GameState == Game_State.Playing)
+        {
+            ShowScene(sb, gm);
+        }
         return sb.ToString();
+    }
+
+    /// <summary>
+    /// The 3D view in words: each ship with its HUD button colour (as GUIManager.UpdateHUDPanel
+    /// colours it), each projectile in flight (a shot is a ship's defence shot at a missile) and
+    /// each ground target. Distances are from the planet's centre.
+    /// </summary>
+    static void ShowScene(StringBuilder sb, GameManager gm)
+    {
+        sb.AppendLine("[scene]");
+        foreach (Ship ship in gm.Ships)
+        {
+            string look = ship.IsDestroyed ? "destroyed" : ship.IsAsteroid ? "asteroid"
+                : ColourName(ship.ReSupplying ? Color.gray : ship.ShieldUpColour());
+            string flags = (ship.ReSupplying ? " resupplying" : string.Empty) + (ship.Kamikazee ? " kamikaze" : string.Empty)
+                + (ship.Fight ? " fight" : string.Empty) + (ship.FireWarning ? " firewarning" : string.Empty)
+                + (ship.EngagedProjID != null ? " engaged " + ship.EngagedProjID : string.Empty)
+                + (ship.IsEncroachingShip ? " encroaching" : string.Empty) + (ship.Hacked ? " hacked" : string.Empty);
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "  ship {0} {1} ammo {2} dist {3:0.0}{4}",
+                ship.ID(), look, ship.Ammo, ship.Trackable.Location().magnitude, flags));
+        }
+        foreach (Projectile proj in gm.Projectiles.Where(p => !p.IsDestroyed))
+        {
+            string target = proj.ShipTarget != null ? "ship " + proj.ShipTarget.ID()
+                : proj.GroundTarget != null ? TargetName(proj.GroundTarget) : "point";
+            string dodging = string.Join(",", gm.Projectiles.Where(m => m.IsMissile && proj.IsDodging(m.ID())).Select(m => m.ID()));
+            string flags = (dodging.Length > 0 ? " dodging " + dodging : string.Empty) + (proj.HasDodged() ? " dodged" : string.Empty)
+                + (proj.Diverted ? " diverted" : string.Empty) + (proj.FromHacked ? " fromhacked" : string.Empty);
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "  {0} {1} -> {2} dist {3:0.0}{4}",
+                proj.IsMissile ? "missile" : proj.GroundTarget != null || proj.ShipTarget != null ? "bomb" : "shot", proj.ID(), target, proj.Trackable.Location().magnitude, flags));
+        }
+        foreach (GroundTarget gt in gm.GroundTargets)
+        {
+            sb.AppendLine("  " + TargetName(gt) + (gt.IsDestroyed ? " destroyed" : " shield " + gt.GetCurrentShieldLayers()));
+        }
+    }
+
+    static string TargetName(GroundTarget gt)
+    {
+        return (gt.IsCity ? "city " : gt.IsTech ? "tech " : "silo ") + gt.ID();
+    }
+
+    static string ColourName(Color c)
+    {
+        var names = new (string name, Color colour)[] { ("grey", Color.gray), ("yellow", Color.yellow), ("red", Color.red),
+            ("purple", GroundTarget.TechColor), ("white", Color.white) };
+        foreach (var n in names)
+        {
+            if (Mathf.Abs(c.r - n.colour.r) + Mathf.Abs(c.g - n.colour.g) + Mathf.Abs(c.b - n.colour.b) < 0.05f)
+            {
+                return n.name;
+            }
+        }
+        return string.Format(CultureInfo.InvariantCulture, "rgb {0:0.##} {1:0.##} {2:0.##}", c.r, c.g, c.b);
     }
 
     static void ShowObject(StringBuilder sb, GameObject go)

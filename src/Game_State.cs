@@ -11,7 +11,7 @@ public enum Game_State
     CutScene,       // a comic cutscene before the level
     Loading,        // the level is built behind the loading panel
     Playing,
-    LevelEnd,       // won or lost, the level winds down
+    LevelEnd,       // won or lost: the game over panel
     Interval,       // the conversation on the interval panel
-    EndGame         // the game won/lost panel
+    EndGame         // the last cutscene, after the last story level
 }
