@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -15,25 +14,6 @@ using Xunit;
 public class PlayTests
 {
     const float Frame = 0.1f;
-
-    static GameManager Boot(string dataPath)
-    {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
-        EngineHost.Reset();
-        QualitySettings.SetQualityLevel(0);
-        global::Boot.RegisterScenes();
-        SceneManager.LoadScene(0);
-        for (int i = 0; i < 30 && !global::Boot.IsLoaded(); i++)
-        {
-            EngineHost.RunFrame(Frame);
-        }
-        return PreloadScene.GameManager;
-    }
-
-    static string NewDataPath()
-    {
-        return Path.Combine(Path.GetTempPath(), "play-tests-" + Guid.NewGuid().ToString("N"));
-    }
 
     static Transform Panel(GameManager gm, string path)
     {
@@ -85,7 +65,7 @@ public class PlayTests
     /// </summary>
     static GameManager PlayCustom(Action<LevelParse> change)
     {
-        GameManager gm = Boot(NewDataPath());
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
         LevelParse lp = gm.levelManager.GetLevelValuesFromDefaults(LevelManager.NON_STORYMODE_LEVEL);
         lp.Formation = GTFormations.FORMATION_Tutorial;
         lp.ShowAsteroids = false;
@@ -117,8 +97,8 @@ public class PlayTests
     [Fact]
     public void StoryLevel_PlayedToWin_ShowsStarsStoresProgressAndGoesOn()
     {
-        string dataPath = NewDataPath();
-        GameManager gm = Boot(dataPath);
+        string dataPath = TestScene.NewDataPath();
+        GameManager gm = TestScene.Boot(dataPath);
         gm.OnLevelButton(1);
         Engage(gm);
 
@@ -136,7 +116,7 @@ public class PlayTests
         Assert.Contains("Intervention # 2", Text(gm, "LoadingPanel/TextLevel"));
 
         // The win was stored: after a restart the stage's stars show
-        gm = Boot(dataPath);
+        gm = TestScene.Boot(dataPath);
         gm.OnSelectStage();
         Transform starPanel = Panel(gm, "SelectStagePanel/LevelButton_1/Panel");
         Assert.True(starPanel.gameObject.activeSelf);

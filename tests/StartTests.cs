@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -15,26 +14,6 @@ using Xunit;
 /// </summary>
 public class StartTests
 {
-    static GameManager Boot(string dataPath)
-    {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
-        EngineHost.Reset();
-        // The lowest quality gives the smallest planet textures
-        QualitySettings.SetQualityLevel(0);
-        global::Boot.RegisterScenes();
-        SceneManager.LoadScene(0);
-        for (int i = 0; i < 30 && !global::Boot.IsLoaded(); i++)
-        {
-            EngineHost.RunFrame(0.1f);
-        }
-        return PreloadScene.GameManager;
-    }
-
-    static string NewDataPath()
-    {
-        return Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
-    }
-
     static Transform Panel(GameManager gm, string name)
     {
         return gm.MenuCanvas.transform.Find(name);
@@ -58,7 +37,7 @@ public class StartTests
     [Fact]
     public void Boot_FromSplash_ShowsMainMenu()
     {
-        GameManager gm = Boot(NewDataPath());
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
 
         Assert.NotNull(gm.GameStateManager);
         Assert.Equal(Game_State.StartMenus, gm.GameStateManager.GameState);
@@ -72,8 +51,8 @@ public class StartTests
     [Fact]
     public void CustomLevel_ChangedAndSaved_IsReadBackAfterRestart()
     {
-        string dataPath = NewDataPath();
-        GameManager gm = Boot(dataPath);
+        string dataPath = TestScene.NewDataPath();
+        GameManager gm = TestScene.Boot(dataPath);
         gm.OnCustomGame();
         Slider radius = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/planetRadiusSlider").GetComponent<Slider>();
         Slider ships = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/initialShipCountSlider").GetComponent<Slider>();
@@ -83,7 +62,7 @@ public class StartTests
         ships.value = newShips;
         gm.OnCustomSave();
 
-        gm = Boot(dataPath);
+        gm = TestScene.Boot(dataPath);
         gm.OnCustomGame();
         radius = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/planetRadiusSlider").GetComponent<Slider>();
         ships = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel/initialShipCountSlider").GetComponent<Slider>();
@@ -95,7 +74,7 @@ public class StartTests
     [Fact]
     public void Level1_LoadsToEngage_WithTargetsPopulationAndShips()
     {
-        GameManager gm = Boot(NewDataPath());
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
         gm.OnNewGame();
         Panel(gm, "NewGamePanel").Find("DifficultySlider").GetComponent<Slider>().value = (int)Game_Difficulty.Hard;
         Panel(gm, "NewGamePanel").Find("TutorialToggle").GetComponent<Toggle>().isOn = false;
@@ -139,7 +118,7 @@ public class StartTests
     [Fact]
     public void LevelFailingValidate_ShowsPopup()
     {
-        GameManager gm = Boot(NewDataPath());
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
         gm.levelManager.GetLevel(2).StateEasy.ShipAmmo = -1;
 
         gm.OnLevelButton(2);
@@ -153,7 +132,7 @@ public class StartTests
     [Fact]
     public void Engage_ShowsHUDWithUnlockedPowerUps()
     {
-        GameManager gm = Boot(NewDataPath());
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
         // With the tutorial toggle on (a new player's default), New Game plays the tutorial, which
         // unlocks Overdrive only
         gm.OnNewGame();

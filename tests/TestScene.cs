@@ -2,9 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Builds the small object trees and data files tests need.
+/// Boots the game, and builds the small object trees and data files tests need.
 /// </summary>
 public static class TestScene
 {
@@ -12,6 +13,30 @@ public static class TestScene
     /// Finds or makes the object at path ("A/B/C") under root (null: a new root), and adds the
     /// components to its last object. Objects are made with a RectTransform, as UI objects are.
     /// </summary>
+    /// <summary>
+    /// Boots the game from scene 0 through player/'s scenes, with its saved data in dataPath, up to
+    /// the main menu.
+    /// </summary>
+    public static GameManager Boot(string dataPath)
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
+        EngineHost.Reset();
+        // The lowest quality gives the smallest planet textures
+        QualitySettings.SetQualityLevel(0);
+        global::Boot.RegisterScenes();
+        SceneManager.LoadScene(0);
+        for (int i = 0; i < 30 && !global::Boot.IsLoaded(); i++)
+        {
+            EngineHost.RunFrame(0.1f);
+        }
+        return PreloadScene.GameManager;
+    }
+
+    public static string NewDataPath()
+    {
+        return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+    }
+
     public static GameObject Make(Transform root, string path, params Type[] components)
     {
         Transform t = root;
