@@ -181,10 +181,13 @@ public partial class GameManager : MonoBehaviour
     {
         guiManager.ShowMainMenuPanel(false);
         guiManager.ShowNewGamePanel(true);
+        guiManager.RefreshTutorialToggle(playerProgress.HasCompleted(LevelManager.TUTORIAL_LEVEL));
     }
 
     public void OnNewGameStart()
     {
+        // A new game starts afresh; the chosen difficulty is stored with the cleared progress
+        playerProgress.ClearProgress();
         playerProgress.GameDifficulty = (Game_Difficulty)guiManager.GetDifficulty();
         playerProgress.StoreProgress();
 
@@ -202,8 +205,9 @@ public partial class GameManager : MonoBehaviour
     public void OnSelectStage()
     {
         guiManager.ShowMainMenuPanel(false);
-        guiManager.RefreshLevelButtons(playerProgress.GameDifficulty, playerProgress.GetCompletedLevels());
+        // The panel shows first, so the highest open level, which the refresh selects, keeps the focus
         guiManager.ShowSelectStagePanel(true);
+        guiManager.RefreshLevelButtons(playerProgress.GameDifficulty, playerProgress.GetCompletedLevels());
     }
 
     public void OnLevelButton(int level)
@@ -230,6 +234,8 @@ public partial class GameManager : MonoBehaviour
 
     public void OnCustomPlay()
     {
+        // The level plays what the panel shows, stored as Save does
+        levelManager.SaveCustomLevelValues(guiManager.GetCustomValuesFromUI());
         StartLevel(LevelManager.NON_STORYMODE_LEVEL);
     }
 

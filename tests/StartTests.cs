@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -49,6 +50,38 @@ public class StartTests
     }
 
     [Fact]
+    public void NewGame_AfterAWin_StartsAfresh()
+    {
+        string dataPath = TestScene.NewDataPath();
+        TestScene.Boot(dataPath);
+        // The tutorial and level 1 won, as the end of a level stores them
+        PlayerProgress progress = new PlayerProgress();
+        foreach (int level in new[] { LevelManager.TUTORIAL_LEVEL, 1 })
+        {
+            progress.LevelStarted(level, DateTime.Now);
+            progress.LevelCompleted(progress.GetExistingCompletedLevel(level), DateTime.Now);
+        }
+        GameManager gm = TestScene.Boot(dataPath);
+        Assert.True(Panel(gm, "MainMenuPanel").Find("ContinueButton").gameObject.activeSelf);
+        gm.OnSelectStage();
+        Assert.Equal("LevelButton_2", EventSystem.current.currentSelectedGameObject.name);
+        gm.OnBack();
+        // Opening New Game shows the tutorial as done
+        Toggle tutorial = Panel(gm, "NewGamePanel").Find("TutorialToggle").GetComponent<Toggle>();
+        tutorial.isOn = true;
+        gm.OnNewGame();
+        Assert.False(tutorial.isOn);
+
+        gm.OnNewGameStart();
+
+        gm = TestScene.Boot(dataPath);
+        Assert.False(Panel(gm, "MainMenuPanel").Find("ContinueButton").gameObject.activeSelf);
+        gm.OnSelectStage();
+        Assert.False(Panel(gm, "SelectStagePanel").Find("LevelButton_1/Panel").gameObject.activeSelf);
+        Assert.False(Panel(gm, "SelectStagePanel").Find("LevelButton_2").GetComponent<Button>().interactable);
+    }
+
+    [Fact]
     public void CustomLevel_ChangedAndSaved_IsReadBackAfterRestart()
     {
         string dataPath = TestScene.NewDataPath();
@@ -69,6 +102,15 @@ public class StartTests
         Assert.Equal(newRadius, radius.value);
         Assert.Equal(newShips, ships.value);
         Assert.Equal((int)newShips, gm.levelManager.GetCustomLevel().StateMedium.initialShipCount);
+
+        // Play without Save plays what the panel shows, with none of the power-ups a new player has
+        // not unlocked
+        ships.value = newShips + 1;
+        gm.OnCustomPlay();
+        Assert.Equal((int)newShips + 1, gm.Ships.Count);
+        LevelState played = gm.levelManager.GetCustomLevel().StateMedium;
+        Assert.True(played.PUP_Locked_Overdrive && played.PUP_Locked_EMP && played.PUP_Locked_Extender
+            && played.PUP_Locked_Disruptor && played.PUP_Locked_Hack && played.PUP_Locked_Automatic);
     }
 
     [Fact]

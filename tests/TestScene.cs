@@ -10,10 +10,6 @@ using UnityEngine.SceneManagement;
 public static class TestScene
 {
     /// <summary>
-    /// Finds or makes the object at path ("A/B/C") under root (null: a new root), and adds the
-    /// components to its last object. Objects are made with a RectTransform, as UI objects are.
-    /// </summary>
-    /// <summary>
     /// Boots the game from scene 0 through player/'s scenes, with its saved data in dataPath, up to
     /// the main menu.
     /// </summary>
@@ -37,6 +33,10 @@ public static class TestScene
         return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
     }
 
+    /// <summary>
+    /// Finds or makes the object at path ("A/B/C") under root (null: a new root), and adds the
+    /// components to its last object. Objects are made with a RectTransform, as UI objects are.
+    /// </summary>
     public static GameObject Make(Transform root, string path, params Type[] components)
     {
         Transform t = root;

@@ -1,15 +1,16 @@
 // Stand-in for UnityEngine.QualitySettings, Screen, Resolution and SystemInfo: the engine's default quality
-// levels, a fixed list of screen modes, and the machine's processor count.
+// levels, a fixed list of screen modes, and the machine's processor count. The chosen quality level and
+// screen mode are kept between runs, as the engine keeps them, in Settings.json beside PlayerPrefs.
 using System;
+using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
     public static class QualitySettings
     {
-        const int DefaultLevel = 3;
         static readonly float[] s_ShadowDistances = { 15f, 20f, 20f, 40f, 70f, 150f };
         static readonly int[] s_ShadowCascades = { 1, 1, 1, 2, 2, 4 };
-        static int s_Level = DefaultLevel;
 
         public static string[] names
         {
@@ -18,27 +19,64 @@ namespace UnityEngine
 
         public static int GetQualityLevel()
         {
-            return s_Level;
+            return SavedSettings.Current.Quality;
         }
 
         public static void SetQualityLevel(int index)
         {
-            s_Level = Math.Clamp(index, 0, names.Length - 1);
+            SavedSettings.Current.Quality = Math.Clamp(index, 0, names.Length - 1);
+            SavedSettings.Save();
         }
 
         public static float shadowDistance
         {
-            get { return s_ShadowDistances[s_Level]; }
+            get { return s_ShadowDistances[GetQualityLevel()]; }
         }
 
         public static int shadowCascades
         {
-            get { return s_ShadowCascades[s_Level]; }
+            get { return s_ShadowCascades[GetQualityLevel()]; }
         }
 
         internal static void Reset()
         {
-            s_Level = DefaultLevel;
+            SavedSettings.Unload();
+        }
+    }
+
+    // The kept settings: the engine's defaults until a choice is saved in the persistent folder.
+    sealed class SavedSettings
+    {
+        public int Quality { get; set; } = 3;
+        public int Width { get; set; } = 1920;
+        public int Height { get; set; } = 1080;
+        public bool FullScreen { get; set; } = true;
+
+        static SavedSettings s_Current;
+
+        static string FilePath
+        {
+            get { return Path.Combine(Application.persistentDataPath, "Settings.json"); }
+        }
+
+        public static SavedSettings Current
+        {
+            get
+            {
+                if (s_Current == null)
+                    s_Current = File.Exists(FilePath) ? JsonSerializer.Deserialize<SavedSettings>(File.ReadAllText(FilePath)) : new SavedSettings();
+                return s_Current;
+            }
+        }
+
+        public static void Unload()
+        {
+            s_Current = null;
+        }
+
+        public static void Save()
+        {
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(Current));
         }
     }
 
@@ -56,8 +94,6 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static Resolution s_Current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
-
         public static Resolution[] resolutions
         {
             get
@@ -73,15 +109,23 @@ namespace UnityEngine
 
         public static Resolution currentResolution
         {
-            get { return s_Current; }
+            get { return new Resolution { width = SavedSettings.Current.Width, height = SavedSettings.Current.Height, refreshRate = 60 }; }
         }
 
-        public static bool fullScreen { get; set; } = true;
+        public static bool fullScreen
+        {
+            get { return SavedSettings.Current.FullScreen; }
+            set
+            {
+                SavedSettings.Current.FullScreen = value;
+                SavedSettings.Save();
+            }
+        }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            s_Current.width = width;
-            s_Current.height = height;
+            SavedSettings.Current.Width = width;
+            SavedSettings.Current.Height = height;
             fullScreen = fullscreen;
         }
     }
