@@ -158,10 +158,12 @@ public static class Commands
         }
         IEnumerable<string> actions = PreloadScene.Keys.Values.Select(k => k.action).Distinct();
         string action = actions.FirstOrDefault(a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
+        string element = null;
         if (action == null && PreloadScene.Keys.TryGetValue(name, out var key))
         {
             action = key.action;
             value *= key.value;
+            element = name;
         }
         if (action == null)
         {
@@ -170,11 +172,11 @@ public static class Commands
         }
         if (how == "press")
         {
-            ReInput.Press(action);
+            ReInput.Press(action, element);
         }
         else if (how == "hold")
         {
-            ReInput.Hold(action, value);
+            ReInput.Hold(action, value, element);
         }
         else
         {

@@ -54,6 +54,8 @@ public partial class GameManager
     private const float PodEscapeHeight = 6f;
 
     private Dictionary<Projectile, LeadingTarget> leadingTargets = new Dictionary<Projectile, LeadingTarget>();
+    // The leading target of the bomb each missile was fired at
+    private Dictionary<Projectile, LeadingTarget> missileLeads = new Dictionary<Projectile, LeadingTarget>();
     private PodPooler podPooler;
     private GroundTarget selectedSilo;
     private Projectile selectedThreat;
@@ -81,6 +83,7 @@ public partial class GameManager
         mannyTime = currentLevel.PlanetSideManny ? LevelManager.GetPlanetSideCountDown(difficulty, false) : 0f;
         Projectiles = new List<Projectile>();
         leadingTargets.Clear();
+        missileLeads.Clear();
         podPooler = currentLevel.AllowEscapePods ? new PodPooler(EscapePodPrefab) : null;
         selectedSilo = null;
         selectedThreat = null;
@@ -122,7 +125,11 @@ public partial class GameManager
                 guiManager.UpdateIntervalPanel(deltaTime, audioManager, player.GetButton(StaticLogic.INPUT_Submit), QualitySettings.GetQualityLevel() > 1);
                 break;
             case Game_State.EndGame:
-                // The last cutscene, then the menus
+                // The last cutscene (Cancel skips it), then the menus
+                if (player.GetButtonDown(StaticLogic.INPUT_Cancel))
+                {
+                    panelManager.SetCompleted();
+                }
                 if (panelManager.Progress(deltaTime))
                 {
                     panelManager.ResetPanels();
@@ -184,17 +191,15 @@ public partial class GameManager
             return;
         }
 
-        Vector3 spin = StaticLogic.UpdateInputs(player, Time.unscaledDeltaTime, currentLevel.PlanetRadius, MainCamera, TargetQuad.transform.position,
+        StaticLogic.UpdateInputs(player, Time.unscaledDeltaTime, currentLevel.PlanetRadius, MainCamera, TargetQuad.transform.position,
             TargetRotaterParent, PlanetCamRotaterParent, true, true, ref focusingOnDir);
-        if (spin != Vector3.zero)
+        // Each axis that moved is notified on its own
+        foreach (string axis in new[] { StaticLogic.INPUT_SpinHorizontal, StaticLogic.INPUT_SpinVertical, StaticLogic.INPUT_TargetHorizontal, StaticLogic.INPUT_TargetVertical })
         {
-            Notify(StaticLogic.INPUT_SpinHorizontal);
-            Notify(StaticLogic.INPUT_SpinVertical);
-        }
-        if (player.GetAxis(StaticLogic.INPUT_TargetHorizontal) != 0f || player.GetAxis(StaticLogic.INPUT_TargetVertical) != 0f)
-        {
-            Notify(StaticLogic.INPUT_TargetHorizontal);
-            Notify(StaticLogic.INPUT_TargetVertical);
+            if (player.GetAxis(axis) != 0f)
+            {
+                Notify(axis);
+            }
         }
 
         List<Projectile> bombs = Projectiles.Where(IsLiveBomb).ToList();
@@ -491,10 +496,13 @@ public partial class GameManager
         {
             yield break;
         }
+        // The shot flies its own path from where the ship is: it aims at the point of the missile's
+        // own path that the missile reaches when the shot gets there
         Vector3 shipPos = ship.Trackable.Location();
-        Vector3 shipVelocity = ship.IsMoving ? ship.Trackable.Forward() * ship.Trackable.GetSpeed() : Vector3.zero;
-        Vector3 aim = StaticLogic.FirstOrderIntercept(shipPos, shipVelocity, DefenceShotSpeed,
-            missile.Trackable.Location(), missile.Trackable.Forward() * missile.Trackable.GetSpeed());
+        float time = StaticLogic.FirstOrderInterceptTime(DefenceShotSpeed, missile.Trackable.Location() - shipPos,
+            missile.Trackable.Forward() * missile.Trackable.GetSpeed());
+        float ahead = Mathf.Min(missile.Trackable.GetSpeed() * time, missile.Trackable.GetRemainingDistance());
+        Vector3 aim = missile.Trackable.GetInterpolatedPositionByDistance(ahead);
         Projectile shot = LaunchProjectile(BombPrefab, shipPos, aim, aim.magnitude, false, DefenceShotSpeed);
         shot.EnemyCode = ship.ID();
     }
@@ -557,13 +565,15 @@ public partial class GameManager
         Vector3 aim;
         Ship shipTarget = null;
         int? enemyCode = null;
+        LeadingTarget lead = null;
         if (currentLevel.ManualTargetting)
         {
             aim = StaticLogic.GetPointOnOrbit(TargetQuad.transform.position, MissileOrbit);
         }
         else if (selectedThreat != null && IsLiveBomb(selectedThreat))
         {
-            aim = leadingTargets[selectedThreat].GetLeadPoint();
+            lead = leadingTargets[selectedThreat];
+            aim = lead.GetLeadPoint();
             enemyCode = selectedThreat.EnemyCode;
         }
         else if (selectedShip != null && !selectedShip.IsDestroyed)
@@ -580,6 +590,10 @@ public partial class GameManager
         Projectile missile = LaunchProjectile(MissilePrefab, selectedSilo.SiloClone.transform.position, aim, MissileOrbit, true, MissileSpeed);
         missile.ShipTarget = shipTarget;
         missile.EnemyCode = enemyCode;
+        if (lead != null)
+        {
+            missileLeads[missile] = lead;
+        }
     }
 
     private void UpdateProjectiles(float deltaTime)
@@ -587,8 +601,9 @@ public partial class GameManager
         Game_Difficulty difficulty = playerProgress.GameDifficulty;
         foreach (Projectile proj in Projectiles.ToList())
         {
-            // Gone already, in another's blast
-            if (!Projectiles.Contains(proj))
+            // Gone already, in another's blast (a removed projectile is cleaned up, so nothing is
+            // called on it)
+            if (!Projectiles.Exists(p => ReferenceEquals(p, proj)))
             {
                 continue;
             }
@@ -613,6 +628,15 @@ public partial class GameManager
             {
                 Arrive(proj);
                 continue;
+            }
+            LeadingTarget lead;
+            if (missileLeads.TryGetValue(proj, out lead) && lead.Tracked != null && lead.transform.position != proj.Target)
+            {
+                // A missile fired at a bomb keeps on its way to that bomb's leading target
+                float timeCheck = proj.TimeCheck;
+                proj.Target = lead.transform.position;
+                SetProjectilePath(proj, proj.Trackable.Location(), proj.Target, MissileOrbit, MissileSpeed);
+                proj.TimeCheck = timeCheck;
             }
             if (!IsBomb(proj))
             {
@@ -642,12 +666,15 @@ public partial class GameManager
                     }
                 }
             }
-            leadingTargets[proj].Progress(deltaTime, selectedSilo, MissileSpeed);
+            // While a missile is on its way to the bomb, the leading target keeps over the bomb (no silo
+            // to lead from) for that missile to follow
+            LeadingTarget bombLead = leadingTargets[proj];
+            bombLead.Progress(deltaTime, missileLeads.ContainsValue(bombLead) ? null : selectedSilo, MissileSpeed);
         }
     }
 
     /// <summary>
-    /// A projectile at the end of its path: a missile bursts (hitting the ship it was aimed at), a
+    /// A projectile at the end of its path: a missile bursts (its blast hits what it reaches), a
     /// bomb hits its target's shield, a defence shot destroys the missiles near it.
     /// </summary>
     private void Arrive(Projectile proj)
@@ -657,10 +684,6 @@ public partial class GameManager
         {
             proj.Explode();
             StaticLogic.ShowExplosion(ExplosionPrefab, location, location.normalized);
-            if (proj.ShipTarget != null && !proj.ShipTarget.IsDestroyed && proj.ShipTarget.TakeAShieldHit(HitDamage, proj.ID()))
-            {
-                DestroyShip(proj.ShipTarget);
-            }
             return;
         }
         if (proj.ShipTarget != null)
@@ -704,11 +727,18 @@ public partial class GameManager
     }
 
     /// <summary>
-    /// Bombs and escape pods inside a missile's blast are destroyed.
+    /// Bombs and escape pods inside a missile's blast are destroyed; the ship it was aimed at takes
+    /// a hit once, when inside the blast.
     /// </summary>
     private void Blast(Projectile missile)
     {
         Vector3 centre = missile.Trackable.Location();
+        Ship ship = missile.ShipTarget;
+        if (ship != null && !ship.IsDestroyed && !ship.WasHitByProjectile(missile.ID())
+            && Vector3.Distance(ship.Trackable.Location(), centre) <= missile.ExplodingRadius && ship.TakeAShieldHit(HitDamage, missile.ID()))
+        {
+            DestroyShip(ship);
+        }
         foreach (Projectile bomb in Projectiles.Where(IsLiveBomb).ToList())
         {
             if (Vector3.Distance(bomb.Trackable.Location(), centre) <= missile.ExplodingRadius)
@@ -750,6 +780,7 @@ public partial class GameManager
             Destroy(lt.gameObject);
             leadingTargets.Remove(proj);
         }
+        missileLeads.Remove(proj);
         if (proj == selectedThreat)
         {
             selectedThreat = null;

@@ -166,7 +166,11 @@ public partial class GameManager : MonoBehaviour
 
         if (GameStateManager.GameState == Game_State.CutScene)
         {
-            // The cutscene runs until its last panel is hidden, then the level loads
+            // The cutscene runs until its last panel is hidden, or Cancel skips it, then the level loads
+            if (player.GetButtonDown(StaticLogic.INPUT_Cancel))
+            {
+                panelManager.SetCompleted();
+            }
             if (panelManager.Progress(Time.deltaTime))
             {
                 panelManager.ResetPanels();

@@ -87,6 +87,9 @@ public class PlanetGenerator : MonoBehaviour
     public static Color32 tutEmissColorStart = new Color32(48, 109, 191, 255);
     public static Color32 tutEmissColorEnd = new Color32(26, 58, 102, 255);
     public Gradient CloudColoring;
+    // The scene's own gradients, which each planet starts from
+    private Gradient sceneCloudColoring;
+    private Gradient sceneSurfaceColoringEarth;
     public AnimationCurve CraterCurve;
     public List<Texture2D> MoonAlbedos;
     public List<Texture2D> MoonHeights;
@@ -185,6 +188,13 @@ public class PlanetGenerator : MonoBehaviour
         cloudNoise.fastNoise.SetSeed(Seed);
         mountainNoise.fastNoise.SetSeed(Seed);
         cellNoise.fastNoise.SetSeed(Seed);
+        if (sceneCloudColoring == null)
+        {
+            sceneCloudColoring = CloneGradient(CloudColoring);
+            sceneSurfaceColoringEarth = CloneGradient(SurfaceColoringEarth);
+        }
+        CloudColoring = CloneGradient(sceneCloudColoring);
+        SurfaceColoringEarth = CloneGradient(sceneSurfaceColoringEarth);
         // Both read PlanetType and CloudConcentration, so those must be set before Initialise. The
         // mesh colours and snow threshold built later depend on the results.
         initSurfaceColoring();
@@ -307,8 +317,8 @@ public class PlanetGenerator : MonoBehaviour
         GradientColorKey[] newColorKeys = new GradientColorKey[CloudColoring.colorKeys.Length];
         GradientAlphaKey[] newAlphaKeys = new GradientAlphaKey[CloudColoring.alphaKeys.Length];
 
-        // Shifts every key by 0.5 minus the concentration and changes CloudColoring in place. 0.5
-        // leaves it unchanged; 0.8 moves each key 0.3 earlier.
+        // Shifts every key of the scene's cloud gradient by 0.5 minus the concentration. 0.5 leaves
+        // it unchanged; 0.8 moves each key 0.3 earlier.
         float conc = 0.5f - CloudConcentration;
         for (int i = 0; i < CloudColoring.colorKeys.Length; i++)
         {
@@ -384,8 +394,8 @@ public class PlanetGenerator : MonoBehaviour
                     waterColouringEnd = newTime;
                 }
             }
-            // Rewrites SurfaceColoringEarth itself, so the Watery shift of 0.15 lands on the
-            // gradient held by this component.
+            // Rewrites this planet's copy of the scene's SurfaceColoringEarth with the Watery shift
+            // of 0.15.
             SurfaceColoringEarth.SetKeys(newColorKeys, SurfaceColoringEarth.alphaKeys);
         }
         else if (PlanetType != PlanetType.Moon 

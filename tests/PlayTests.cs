@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -83,8 +84,10 @@ public class PlayTests
         lp.PUP_Locked_Overdrive = lp.PUP_Locked_EMP = lp.PUP_Locked_Extender = true;
         lp.PUP_Locked_Disruptor = lp.PUP_Locked_Hack = lp.PUP_Locked_Automatic = true;
         change(lp);
+        // The saved custom level starts by its number, as its values (the Tutorial formation, no
+        // shields) lie outside what the custom game panel offers
         gm.levelManager.SaveCustomLevelValues(lp);
-        gm.OnCustomPlay();
+        gm.OnLevelButton(LevelManager.NON_STORYMODE_LEVEL);
         Engage(gm);
         return gm;
     }
@@ -176,7 +179,40 @@ public class PlayTests
         Rewired.ReInput.Press(StaticLogic.INPUT_Fire);
 
         Assert.True(PlayUntil(gm, () => ship.FireWarning, 2));
+        Projectile missile = gm.Projectiles.Single(p => p.IsMissile);
         Assert.True(PlayUntil(gm, () => gm.Projectiles.Any(p => !p.IsMissile && p.GroundTarget == null && p.EnemyCode == ship.ID()), 2));
+
+        // The shot aims at a point on its missile's own path, above the surface
+        Projectile shot = gm.Projectiles.Single(p => !p.IsMissile && p.EnemyCode == ship.ID());
+        Assert.True(Vector3.Distance(shot.Target, missile.Trackable.GetNearestSplinePoint(shot.Target)) < 0.05f);
+        Assert.True(shot.Target.magnitude > gm.levelManager.GetCustomLevel().PlanetRadius);
+    }
+
+    [Fact]
+    public void MissileAtShip_HitsOnlyInsideItsBlast()
+    {
+        GameManager gm = PlayCustom(lp => lp.ShipsFireDelayTime = 60f);
+        Ship ship = gm.Ships[0];
+        Transform shipTransform = ship.Trackable.SplineController.transform;
+        int layers = ship.GetCurrentShieldLayers();
+        Panel(gm, "LeftHUDPanel/Canvas/PanelBaddy").GetChild(0).Find("button").GetComponent<Button>().onClick.Invoke();
+
+        // The first missile bursts with the ship far away, the second with the ship inside its blast
+        foreach (bool inside in new[] { false, true })
+        {
+            Rewired.ReInput.Press(StaticLogic.INPUT_Fire);
+            EngineHost.RunFrame(Frame);
+            Projectile missile = gm.Projectiles.Single(p => p.IsMissile);
+            Assert.True(PlayUntil(gm, () => missile.IsDestroyed, 10));
+            Vector3 burst = missile.Trackable.Location();
+            // The ship is held there while the blast grows
+            Assert.True(PlayUntil(gm, () =>
+            {
+                shipTransform.position = inside ? burst : -burst;
+                return missile.Trackable == null;
+            }, 1));
+        }
+        Assert.Equal(layers - 1, ship.GetCurrentShieldLayers());
     }
 
     [Fact]
@@ -184,27 +220,112 @@ public class PlayTests
     {
         GameManager gm = PlayCustom(lp => lp.dodgybombsOn = true);
         Assert.True(PlayUntil(gm, () => gm.Projectiles.Count > 0, 5));
+        // The missile goes from the silo nearest where the bomb comes down
+        Vector3 landing = gm.Projectiles[0].Target.normalized;
+        List<GroundTarget> silos = gm.GroundTargets.Where(g => g.IsSilo()).ToList();
+        GroundTarget silo = silos.OrderBy(g => Vector3.Distance(g.UnitLocation, landing)).First();
+        Panel(gm, "LeftHUDPanel/Canvas/PanelSilo").GetChild(silos.IndexOf(silo)).Find("button").GetComponent<Button>().onClick.Invoke();
         EngineHost.RunFrame(Frame);
         Rewired.ReInput.Press(StaticLogic.INPUT_AutoSelectClosest);
         EngineHost.RunFrame(Frame);
         Rewired.ReInput.Press(StaticLogic.INPUT_Fire);
 
         Assert.True(PlayUntil(gm, () => gm.Projectiles.Any(p => p.HasDodged()), 5));
+
+        // The missile keeps on its way to the bomb's leading target, and bursts there
+        Projectile missile = gm.Projectiles.Single(p => p.IsMissile);
+        Transform lead = GameObject.Find("LeadingTarget(Clone)").transform;
+        Vector3 leadPosition = lead.position;
+        Assert.True(PlayUntil(gm, () =>
+        {
+            if (!missile.IsDestroyed)
+            {
+                leadPosition = lead.position;
+            }
+            return missile.IsDestroyed;
+        }, 10));
+        Assert.True(Vector3.Distance(leadPosition, missile.Trackable.Location()) < 0.5f);
     }
 
     [Fact]
     public void BombReRoute_BombTurnsToAnotherTarget()
     {
-        // A salvo of two at the same target, which the first destroys
         GameManager gm = PlayCustom(lp =>
         {
             lp.bombReRouteOn = true;
             lp.GTShieldLayers = 0;
-            lp.ShipAmmo = 2;
-            lp.ShipSalvoNum = 2;
         });
+        Assert.True(PlayUntil(gm, () => gm.Projectiles.Count > 0, 5));
+        Projectile bomb = gm.Projectiles[0];
+        GroundTarget target = bomb.GroundTarget;
 
-        Assert.True(PlayUntil(gm, () => gm.Projectiles.Any(p => p.Diverted), 15));
+        // Its target is destroyed while it flies, as by another bomb
+        Assert.True(target.TakeAShieldHit(1f, 0));
+        Assert.True(PlayUntil(gm, () => bomb.Diverted, 1));
+        Assert.NotSame(target, bomb.GroundTarget);
+        Assert.False(bomb.GroundTarget.IsDestroyed);
+    }
+
+    [Fact]
+    public void SelectClosestThreat_PicksBombNearestCursor()
+    {
+        GameManager gm = PlayCustom(lp =>
+        {
+            lp.initialShipCount = 2;
+            lp.MaxAttackingShips = 2;
+        });
+        Assert.True(PlayUntil(gm, () => gm.Projectiles.Count == 2, 5));
+        Vector3 cursor = gm.TargetQuad.transform.position;
+        Projectile nearest = gm.Projectiles.OrderBy(p => Vector3.Distance(cursor, p.Trackable.Location())).First();
+
+        Rewired.ReInput.Press(StaticLogic.INPUT_AutoSelectClosest);
+        EngineHost.RunFrame(Frame);
+        Rewired.ReInput.Press(StaticLogic.INPUT_Fire);
+        EngineHost.RunFrame(Frame);
+
+        // The missile goes at the selected bomb, from that bomb's ship
+        Assert.Equal(nearest.EnemyCode, gm.Projectiles.Single(p => p.IsMissile).EnemyCode);
+    }
+
+    [Fact]
+    public void EMP_DestroysBombsInFlight()
+    {
+        // Spread's ten tech hubs charge the power-up
+        GameManager gm = PlayCustom(lp =>
+        {
+            lp.Formation = GTFormations.FORMATION_Spread;
+            lp.PUP_Locked_EMP = false;
+            lp.ShipAmmo = 12;
+        });
+        Button emp = Panel(gm, "RightHUDPanel/Canvas/PUPPanel/PanelEMP/ButEMP").GetComponent<Button>();
+
+        List<Projectile> bombs = null;
+        Assert.True(PlayUntil(gm, () =>
+        {
+            bombs = gm.Projectiles.Where(p => !p.IsMissile && !p.IsDestroyed).ToList();
+            emp.onClick.Invoke();
+            return bombs.Count > 0 && bombs.All(b => b.IsDestroyed);
+        }, 30));
+        Assert.DoesNotContain(gm.Projectiles, p => !p.IsMissile);
+    }
+
+    [Fact]
+    public void Tutorial_SpinLesson_WaitsForBothAxes()
+    {
+        // A new player's New Game plays the tutorial
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
+        gm.OnNewGame();
+        gm.OnNewGameStart();
+        Engage(gm);
+        Func<string> narration = () => Text(gm, "NarrationUI_Panel/LeftCanvas/NarrationUI_Left_Text_Box/NarrationUI_Left_Text");
+        Assert.True(PlayUntil(gm, () => narration().StartsWith("Turn the planet"), 20));
+
+        Rewired.ReInput.Hold(StaticLogic.INPUT_SpinHorizontal);
+        Assert.False(PlayUntil(gm, () => narration().Contains("faster"), 15));
+        Rewired.ReInput.Release(StaticLogic.INPUT_SpinHorizontal);
+        Rewired.ReInput.Hold(StaticLogic.INPUT_SpinVertical);
+        Assert.True(PlayUntil(gm, () => narration().Contains("faster"), 15));
+        Rewired.ReInput.Release(StaticLogic.INPUT_SpinVertical);
     }
 
     [Fact]

@@ -121,8 +121,11 @@ public class StartTests
         Panel(gm, "NewGamePanel").Find("DifficultySlider").GetComponent<Slider>().value = (int)Game_Difficulty.Hard;
         Panel(gm, "NewGamePanel").Find("TutorialToggle").GetComponent<Toggle>().isOn = false;
         gm.OnNewGameStart();
-        // Level 1 opens with its cutscene
+        // Level 1 opens with its cutscene, which Cancel skips
         Assert.Equal(Game_State.CutScene, gm.GameStateManager.GameState);
+        Rewired.ReInput.Press(StaticLogic.INPUT_Cancel);
+        EngineHost.RunFrame(0.1f);
+        Assert.Equal(Game_State.Loading, gm.GameStateManager.GameState);
 
         RunUntilLoaded(gm);
 
@@ -155,6 +158,31 @@ public class StartTests
             Assert.True(StaticLogic.CheckSafeShipLocation(ship.Trackable.UnitLocation(), gm.Ships.Where(s => s != ship).ToList(), GameManager.MinShipAngle));
         }
         Assert.Equal("Engage", loading.Find("LoadingButton/LoadingButText").GetComponent<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void Planet_AfterAnotherLevel_StartsFromTheSceneGradients()
+    {
+        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
+        PlanetGenerator generator = gm.planetGenerator;
+        GradientColorKey[] earth = generator.SurfaceColoringEarth.colorKeys;
+        GradientAlphaKey[] clouds = generator.CloudColoring.alphaKeys;
+        Transform custom = Panel(gm, "CustomGamePanel").Find("Viewport/ScrollingPanel");
+
+        // A watery planet with few clouds, then one that keeps the scene's gradients as they are
+        foreach ((int planetType, float cloudConcentration) in new[] { ((int)PlanetType.Watery, 0.2f), ((int)PlanetType.EarthLike, 0.5f) })
+        {
+            gm.OnCustomGame();
+            custom.Find("ddlPlanetType").GetComponent<TMP_Dropdown>().value = planetType;
+            custom.Find("cloudConcentrationSlider").GetComponent<Slider>().value = cloudConcentration;
+            gm.OnCustomPlay();
+            RunUntilLoaded(gm);
+            gm.OnEngage();
+            gm.OnMainMenu();
+        }
+
+        Assert.Equal(earth, generator.SurfaceColoringEarth.colorKeys);
+        Assert.Equal(clouds, generator.CloudColoring.alphaKeys);
     }
 
     [Fact]

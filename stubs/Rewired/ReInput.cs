@@ -1,8 +1,10 @@
 // Stand-in for the Rewired input system: ReInput, Player, InputAction, ActionElementMap and their
 // enums. Actions and their keyboard and mouse maps are declared by the host (DeclareAction), as a
 // scene's input manager would hold them, and the host drives a stand-in device: Press, Hold and
-// Release set an action's input, which takes effect in the next frame the engine runs.
+// Release set an action's input, which takes effect in the next frame the engine runs. An input may
+// name the element it comes from; a mouse axis gives relative values, as the input system's do.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Rewired
@@ -43,6 +45,7 @@ namespace Rewired
             public bool held;
             public int pressFrame = -1;
             public float pressTime;
+            public string element;
         }
 
         static readonly Dictionary<string, InputAction> actions = new Dictionary<string, InputAction>();
@@ -100,9 +103,10 @@ namespace Rewired
         /// <summary>
         /// Host: a press for the next frame only (unless Hold keeps it down).
         /// </summary>
-        public static void Press(string action)
+        public static void Press(string action, string element = null)
         {
             var state = GetState(action);
+            state.element = element;
             state.value = 1f;
             state.pressFrame = Time.frameCount + 1;
             state.pressTime = Time.time;
@@ -111,9 +115,10 @@ namespace Rewired
         /// <summary>
         /// Host: holds a button or axis at value from the next frame until Release.
         /// </summary>
-        public static void Hold(string action, float value = 1f)
+        public static void Hold(string action, float value = 1f, string element = null)
         {
             var state = GetState(action);
+            state.element = element;
             if (Value(action) == 0f && !(state.held && state.pressFrame > Time.frameCount))
             {
                 state.pressFrame = Time.frameCount + 1;
@@ -229,11 +234,16 @@ namespace Rewired
         }
 
         /// <summary>
-        /// The stand-in device's axes are all absolute, like keys and sticks.
+        /// Relative while the axis's input comes from a mouse axis; keys and sticks are absolute.
         /// </summary>
         public AxisCoordinateMode GetAxisCoordinateMode(string actionName)
         {
-            return AxisCoordinateMode.Absolute;
+            var state = ReInput.FindState(actionName);
+            var action = ReInput.mapping.GetAction(actionName);
+            bool fromMouse = state != null && action != null && action.type == InputActionType.Axis && ReInput.MapsOf(actionName)
+                .Any(m => string.Equals(m.elementIdentifierName, state.element, System.StringComparison.OrdinalIgnoreCase)
+                    && m.controllerMap.controllerType == ControllerType.Mouse);
+            return fromMouse ? AxisCoordinateMode.Relative : AxisCoordinateMode.Absolute;
         }
 
         /// <summary>
