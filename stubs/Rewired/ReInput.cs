@@ -239,8 +239,7 @@ namespace Rewired
         public AxisCoordinateMode GetAxisCoordinateMode(string actionName)
         {
             var state = ReInput.FindState(actionName);
-            var action = ReInput.mapping.GetAction(actionName);
-            bool fromMouse = state != null && action != null && action.type == InputActionType.Axis && ReInput.MapsOf(actionName)
+            bool fromMouse = state != null && ReInput.MapsOf(actionName)
                 .Any(m => string.Equals(m.elementIdentifierName, state.element, System.StringComparison.OrdinalIgnoreCase)
                     && m.controllerMap.controllerType == ControllerType.Mouse);
             return fromMouse ? AxisCoordinateMode.Relative : AxisCoordinateMode.Absolute;

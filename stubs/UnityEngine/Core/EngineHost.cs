@@ -77,7 +77,6 @@ namespace UnityEngine
             QuitRequested = false;
             Time.Reset();
             PlayerPrefs.Unload();
-            QualitySettings.Reset();
         }
 
         // ---- scenes ----

@@ -1,14 +1,14 @@
 // Stand-in for UnityEngine.QualitySettings, Screen, Resolution and SystemInfo: the engine's default quality
 // levels, a fixed list of screen modes, and the machine's processor count. The chosen quality level and
-// screen mode are kept between runs, as the engine keeps them, in Settings.json beside PlayerPrefs.
+// screen mode are kept between runs in PlayerPrefs, as the engine keeps them.
 using System;
-using System.IO;
-using System.Text.Json;
 
 namespace UnityEngine
 {
     public static class QualitySettings
     {
+        const string KeyQuality = "UnityGraphicsQuality";
+        const int DefaultLevel = 3;
         static readonly float[] s_ShadowDistances = { 15f, 20f, 20f, 40f, 70f, 150f };
         static readonly int[] s_ShadowCascades = { 1, 1, 1, 2, 2, 4 };
 
@@ -19,13 +19,12 @@ namespace UnityEngine
 
         public static int GetQualityLevel()
         {
-            return SavedSettings.Current.Quality;
+            return PlayerPrefs.GetInt(KeyQuality, DefaultLevel);
         }
 
         public static void SetQualityLevel(int index)
         {
-            SavedSettings.Current.Quality = Math.Clamp(index, 0, names.Length - 1);
-            SavedSettings.Save();
+            PlayerPrefs.SetInt(KeyQuality, Math.Clamp(index, 0, names.Length - 1));
         }
 
         public static float shadowDistance
@@ -36,47 +35,6 @@ namespace UnityEngine
         public static int shadowCascades
         {
             get { return s_ShadowCascades[GetQualityLevel()]; }
-        }
-
-        internal static void Reset()
-        {
-            SavedSettings.Unload();
-        }
-    }
-
-    // The kept settings: the engine's defaults until a choice is saved in the persistent folder.
-    sealed class SavedSettings
-    {
-        public int Quality { get; set; } = 3;
-        public int Width { get; set; } = 1920;
-        public int Height { get; set; } = 1080;
-        public bool FullScreen { get; set; } = true;
-
-        static SavedSettings s_Current;
-
-        static string FilePath
-        {
-            get { return Path.Combine(Application.persistentDataPath, "Settings.json"); }
-        }
-
-        public static SavedSettings Current
-        {
-            get
-            {
-                if (s_Current == null)
-                    s_Current = File.Exists(FilePath) ? JsonSerializer.Deserialize<SavedSettings>(File.ReadAllText(FilePath)) : new SavedSettings();
-                return s_Current;
-            }
-        }
-
-        public static void Unload()
-        {
-            s_Current = null;
-        }
-
-        public static void Save()
-        {
-            File.WriteAllText(FilePath, JsonSerializer.Serialize(Current));
         }
     }
 
@@ -94,6 +52,10 @@ namespace UnityEngine
 
     public static class Screen
     {
+        const string KeyWidth = "Screenmanager Resolution Width";
+        const string KeyHeight = "Screenmanager Resolution Height";
+        const string KeyFullScreen = "Screenmanager Fullscreen mode";
+
         public static Resolution[] resolutions
         {
             get
@@ -109,23 +71,19 @@ namespace UnityEngine
 
         public static Resolution currentResolution
         {
-            get { return new Resolution { width = SavedSettings.Current.Width, height = SavedSettings.Current.Height, refreshRate = 60 }; }
+            get { return new Resolution { width = PlayerPrefs.GetInt(KeyWidth, 1920), height = PlayerPrefs.GetInt(KeyHeight, 1080), refreshRate = 60 }; }
         }
 
         public static bool fullScreen
         {
-            get { return SavedSettings.Current.FullScreen; }
-            set
-            {
-                SavedSettings.Current.FullScreen = value;
-                SavedSettings.Save();
-            }
+            get { return PlayerPrefs.GetInt(KeyFullScreen, 1) != 0; }
+            set { PlayerPrefs.SetInt(KeyFullScreen, value ? 1 : 0); }
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            SavedSettings.Current.Width = width;
-            SavedSettings.Current.Height = height;
+            PlayerPrefs.SetInt(KeyWidth, width);
+            PlayerPrefs.SetInt(KeyHeight, height);
             fullScreen = fullscreen;
         }
     }
