@@ -556,6 +556,25 @@ public partial class GameManager
         return IsBomb(p) && !p.IsDestroyed;
     }
 
+    /// <summary>
+    /// Where a moving ship will be on its path when a missile from the selected silo gets there;
+    /// the flight time is taken again to each new point so it settles.
+    /// </summary>
+    private Vector3 ShipInterceptPoint(Ship ship)
+    {
+        Vector3 aim = ship.Trackable.Location();
+        if (!ship.Trackable.IsTracking())
+        {
+            return aim;
+        }
+        for (int i = 0; i < 4; i++)
+        {
+            float flightTime = StaticLogic.SphericalDistance(selectedSilo.UnitLocation, aim, MissileOrbit) / MissileSpeed;
+            aim = ship.Trackable.GetInterpolatedPositionByDistance(ship.Trackable.GetSpeed() * flightTime);
+        }
+        return aim;
+    }
+
     private void FireMissile()
     {
         if (selectedSilo == null || selectedSilo.IsDestroyed)
@@ -579,7 +598,7 @@ public partial class GameManager
         else if (selectedShip != null && !selectedShip.IsDestroyed)
         {
             shipTarget = selectedShip;
-            aim = selectedShip.Trackable.Location();
+            aim = ShipInterceptPoint(selectedShip);
             enemyCode = selectedShip.ID();
         }
         else

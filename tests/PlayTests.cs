@@ -216,6 +216,20 @@ public class PlayTests
     }
 
     [Fact]
+    public void MissileAtMovingShip_AimsWhereTheShipWillBe()
+    {
+        GameManager gm = PlayCustom(lp => lp.ShipsFireDelayTime = 60f);
+        Ship ship = gm.Ships[0];
+        int layers = ship.GetCurrentShieldLayers();
+        Panel(gm, "LeftHUDPanel/Canvas/PanelBaddy").GetChild(0).Find("button").GetComponent<Button>().onClick.Invoke();
+
+        // Fired early on a leg, so the ship is still on it when the missile gets there
+        Assert.True(PlayUntil(gm, () => ship.Trackable.IsTracking() && ship.Trackable.GetRemainingTime() > 5f, 20));
+        Rewired.ReInput.Press(StaticLogic.INPUT_Fire);
+        Assert.True(PlayUntil(gm, () => ship.GetCurrentShieldLayers() < layers, 10));
+    }
+
+    [Fact]
     public void DodgyBombs_BombDodgesMissile()
     {
         GameManager gm = PlayCustom(lp => lp.dodgybombsOn = true);
