@@ -1527,6 +1527,7 @@ public class GUIManager : MonoBehaviour
                 sideNarration.GO_Text_Box.SetActive(false);
                 sideNarration.GO_Text.SetActive(false);
             }
+            CurrentCode = string.Empty;
         }
         else
         {

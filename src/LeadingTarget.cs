@@ -136,14 +136,14 @@ public class LeadingTarget : MonoBehaviour
         Vector3 missileTargetPos;
 
         // The step size is the hit distance as a fraction of the path length. If maxHitDistance is
-        // zero or negative, the loop never advances.
+        // zero or negative, the bomb is too fast to be hit and no search is made.
         float searchMarginProgress = this.maxHitDistance / Tracked.GetTotalDistance();//starting from the UnitLocation, go further towards the Spline control point
         const float searchWaitProgress = 0f; //but we can start from the beginning of the spline
 
         float growingTime = searchWaitProgress;
         bool lastPointSetFound = false;//holds whether the process has found it's first efffective bomb explosion
 
-        while (growingTime <= 1f)
+        while (growingTime <= 1f && searchMarginProgress > 0f)
         {
             // The coarse pass finds the first sampled time at which the bomb, after the missile's
             // flight time, lies within the blast radius.

@@ -96,7 +96,7 @@ public class LevelManager : MonoBehaviour
                 using (StreamReader sr = new StreamReader(filePath))
                 {
                     // A file that exists but holds bad JSON is logged by the catch, and the method
-                    // then returns null.
+                    // then returns the defaults.
                     return JsonUtility.FromJson<LevelParse>(sr.ReadToEnd());
                 }
             }
@@ -110,7 +110,7 @@ public class LevelManager : MonoBehaviour
             Debug.LogException(e);
         }
 
-        return null;
+        return GetLevelValuesFromDefaults(NON_STORYMODE_LEVEL);
     }
 
     private static string GetCustomFilePath()

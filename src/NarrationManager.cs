@@ -15,7 +15,7 @@ public class NarrationManager {
     public const string Narration_Source_Instructor = "Instructor";
     public const string Narration_Source_Manny = "Manny";
 
-    List<Narration> narrations;
+    List<Narration> narrations = new List<Narration>();
     Queue<Narration> NarrationsQueue = new Queue<Narration>();
 
     const string FilePath = "System";
@@ -38,8 +38,7 @@ public class NarrationManager {
             if (File.Exists(jsonFilePath)) {
                 var json = File.ReadAllText(jsonFilePath);
                 var narrationsCollection = JsonUtility.FromJson<NarrationCollection>(json);
-                // If the file is missing or fails to parse, narrations stays null and later
-                // lookups that iterate it will throw.
+                // If the file is missing or fails to parse, narrations stays empty.
                 narrations = new List<Narration>(narrationsCollection.Narrations);
                 // Groups by the Narration objects themselves, so a duplicate is only reported if
                 // Narration defines equality; the message lists their codes.

@@ -838,7 +838,7 @@ public class PlanetGenerator : MonoBehaviour
         var normals = new Vector3[vertices.Length];
         var coloursAlbedo = new Color32[vertices.Length];
 
-        float textureCellWidthAndHeight = _textureResolutionPlanet / numInRow;
+        float textureCellWidthAndHeight = (float)_textureResolutionPlanet / numInRow;
         Crater snowCapArea = CreateSnowCapArea(_textureResolutionPlanet);
         // Null except on the top and bottom faces of EarthLike and Watery planets, so other faces
         // get no snow.

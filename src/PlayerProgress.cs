@@ -27,9 +27,8 @@ public class PlayerProgress {
         }
 
         if (PlayerPrefs.HasKey(TypeCompletedLevels)) {
-            // Decoding returns null on any error, and that null list would then break every later
-            // lookup.
-            this.CompletedLevels = DeserializeLevelCompletionList(PlayerPrefs.GetString(TypeCompletedLevels));    
+            // Decoding returns null on any error, and then the list starts empty.
+            this.CompletedLevels = DeserializeLevelCompletionList(PlayerPrefs.GetString(TypeCompletedLevels)) ?? new List<LevelCompletion>();
         } else {
             this.CompletedLevels = new List<LevelCompletion>();
         }
@@ -43,7 +42,7 @@ public class PlayerProgress {
     /// </summary>
     public void ReloadRemarkedRemarks() {
         if (PlayerPrefs.HasKey(TypeRemarkedRemarks)) {
-            this.RemarkedRemarks = DeserializeRemarkedRemarks(PlayerPrefs.GetString(TypeRemarkedRemarks));    
+            this.RemarkedRemarks = DeserializeRemarkedRemarks(PlayerPrefs.GetString(TypeRemarkedRemarks)) ?? new List<string>();
         } else {
             this.RemarkedRemarks = new List<string>();
         }

@@ -176,10 +176,10 @@ public class PowerUpManager
             SetEnergy(newEnergy);
         }
 
-        // Charge speed depends on how many ground targets are tech, counted again every frame.
+        // Charge speed depends on how many tech targets stand, counted again every frame.
         int TechCount = 0;
         foreach (GroundTarget g in GTs)
-            if (g.IsTech) ++TechCount;
+            if (g.IsTech && !g.IsDestroyed) ++TechCount;
 
         // No tech... no powerups
         if (TechCount == 0)

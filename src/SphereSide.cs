@@ -43,6 +43,7 @@ public class SphereSide
         // The other Set*Texture methods leave the shadow mode as it is, so a face that was faded
         // keeps casting shadows.
         renderer.shadowCastingMode = ShadowCastingMode.On;
+        Object.Destroy(renderer.material);
         renderer.material = new Material(Shader.Find("Standard"));
         renderer.material.mainTexture = AlbedoTex;
         // Setting _Mode alone does not switch the Standard shader to Fade; the blend, ZWrite,
@@ -68,6 +69,7 @@ public class SphereSide
     {
         // The emission keywords must be enabled for _EmissionMap and _EmissionColor to have any
         // effect.
+        Object.Destroy(renderer.material);
         renderer.material = new Material(Shader.Find("Standard"));
 
         renderer.material.mainTexture = AlbedoTex;
@@ -84,6 +86,7 @@ public class SphereSide
 
     public void SetShaderTextures(Texture2D AlbedoTex, Texture2D SpecularTex, Texture2D pHeightmapTex)
     {
+        Object.Destroy(renderer.material);
         renderer.material = new Material(Shader.Find("Standard (Specular setup)"));
 
         renderer.material.mainTexture = AlbedoTex;

@@ -141,9 +141,9 @@ public class TutorialManager
                 }
                 //add variables for EndType1
                 bool inputRequired = false;
-                // A ReadTime of 0 gets a 6 second read time, and that narration's inputs must be
-                // performed before the next one.
-                if (!action.StartsWith(ChoiceGroup) && tutNarration.ReadTime == 0)
+                // Outside a choice group, a ReadTime of 0 gets a 6 second read time, and that
+                // narration's inputs must be performed before the next one.
+                if (!tutNarration.Code.Substring(tutNarration.Code.LastIndexOf('@') + 1).StartsWith(ChoiceGroup) && tutNarration.ReadTime == 0)
                 {
                     tutNarration.ReadTime = 6f;
                     inputRequired = true;

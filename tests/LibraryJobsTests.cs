@@ -85,6 +85,17 @@ public class LibraryJobsTests
         Assert.True(leading.HasLeadPointSet());
         Assert.False(leading.HasMissedBoat());
         Assert.True(Vector3.Distance(OnArc(Mathf.PI / 8f), leading.GetLeadPoint()) < 1f);
+
+        // A bomb at speed 8 drifts 4 while the blast grows to 2, so it can't be met: the search
+        // ends and the missile goes for the end of the bomb's path.
+        bomb.Speed = 8f;
+        leading.SetLeadingTarget(tracked, bomb.gameObject.GetInstanceID(), 0f, ArcRadius);
+        Assert.True(System.Threading.Tasks.Task.Run(() =>
+        {
+            leading.Progress(0.02f, silo, 6f);
+            leading.Progress(0.02f, silo, 6f);
+        }).Wait(10000));
+        Assert.True(leading.HasMissedBoat());
     }
 
     [Fact]
@@ -100,10 +111,22 @@ public class LibraryJobsTests
         tutorial.Load(new List<Narration> { new Narration { Code = "TUT1", Source = "Instructor", Text = "Press {Fire} to launch." } });
 
         string action = string.Empty;
-        tutorial.Update(0.1f, new NarrationManager(), gui, ReInput.players.GetPlayer(0), ref action);
+        var narrations = new NarrationManager();
+        tutorial.Update(0.1f, narrations, gui, ReInput.players.GetPlayer(0), ref action);
 
         // The mouse binding wins over the keyboard one.
         Assert.Equal("<alpha=#CC>Fire Missile:<alpha=#FF> Left Mouse Button<BR><BR>", inputText.text);
+
+        // A choice group's inputs are shown but not required: once the choice is made, the next
+        // narration follows.
+        tutorial.Load(new List<Narration> {
+            new Narration { Code = "TUT2@ChoiceGroup_Pick", Source = "Instructor", Text = "Press {Fire} or Submit." },
+            new Narration { Code = "TUT2_Submit", Source = "Instructor", Text = "" },
+            new Narration { Code = "TUT3", Source = "Instructor", Text = "Next.", ReadTime = 3f } });
+        tutorial.Update(0.1f, narrations, gui, ReInput.players.GetPlayer(0), ref action);
+        tutorial.MakeChoiceDecision("Submit", narrations);
+        tutorial.Update(0.1f, narrations, gui, ReInput.players.GetPlayer(0), ref action);
+        Assert.Equal("TUT3", tutorial.GetCurrentNarrationCode());
     }
 
     [Fact]

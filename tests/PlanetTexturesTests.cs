@@ -43,10 +43,10 @@ public class PlanetTexturesTests
         generator.HeightMapColoring = MakeGradient(Color.black, Color.white);
         generator.CloudColoring = MakeGradient(Color.white, Color.gray);
         generator.Initialise(7, PlanetGenerator.QualityIndexLow, false);
-        const int res = 48;
+        const int res = 40, cells = 16;
         typeof(PlanetGenerator).GetField("_textureResolutionPlanet", Private).SetValue(generator, res);
         typeof(PlanetGenerator).GetField("_textureResolutionCloud", Private).SetValue(generator, 32);
-        typeof(PlanetGenerator).GetField("_numCellsInPlanetRow", Private).SetValue(generator, 16);
+        typeof(PlanetGenerator).GetField("_numCellsInPlanetRow", Private).SetValue(generator, cells);
         typeof(PlanetGenerator).GetField("_numCellsInCloudRow", Private).SetValue(generator, 16);
         var planetLayer = new GameObject("PlanetLayer").transform;
         var cloudLayer = new GameObject("CloudLayer").transform;
@@ -85,6 +85,24 @@ public class PlanetTexturesTests
             Assert.NotNull(material.GetTexture("_BumpMap"));
             Color[] albedo = ((Texture2D)material.mainTexture).GetPixels();
             bool isPole = side == PlanetGenerator.side_top || side == PlanetGenerator.side_bottom;
+            // The loading mesh's vertices lie res / cells = 2.5 texture pixels apart, so its snow
+            // matches the texture's.
+            Color32[] meshColours = planetLayer.Find("Planet_" + side).GetComponent<MeshFilter>().sharedMesh.colors32;
+            for (int x = 0, i = 0; x <= cells; x++)
+            {
+                for (int y = 0; y <= cells; y++, i++)
+                {
+                    float height = PlanetGenerator.CalculateHeightAtUnitCoord(PlanetGenerator.Determine3DUnitPosition(side, cells, x, y),
+                        planetNoise, mountainNoise);
+                    var expected = new Color32[] { generator.SurfaceColoringEarth.Evaluate(height) };
+                    if (isPole)
+                    {
+                        PlanetGenerator.SetColorIfIsSnow(expected, 0, snowCap, height, new Vector2(x, y) * (res / (float)cells), 0.5f,
+                            generator.SurfaceColoringPole);
+                    }
+                    Assert.Equal(expected[0], meshColours[i]);
+                }
+            }
             for (int y = 0; y < res; y++)
             {
                 for (int x = 0; x < res; x++)

@@ -321,6 +321,14 @@ public class PlayTests
             return bombs.Count > 0 && bombs.All(b => b.IsDestroyed);
         }, 30));
         Assert.DoesNotContain(gm.Projectiles, p => !p.IsMissile);
+
+        // With the tech hubs gone, the power-up charges no more
+        foreach (GroundTarget tech in gm.GroundTargets.Where(g => g.IsTech))
+        {
+            tech.Explode();
+        }
+        PlayUntil(gm, () => false, 5);
+        Assert.Equal(0f, Panel(gm, "RightHUDPanel/Canvas/PUPPanel/PanelEMP").GetComponent<Image>().fillAmount);
     }
 
     [Fact]

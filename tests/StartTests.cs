@@ -38,7 +38,13 @@ public class StartTests
     [Fact]
     public void Boot_FromSplash_ShowsMainMenu()
     {
-        GameManager gm = TestScene.Boot(TestScene.NewDataPath());
+        string dataPath = TestScene.NewDataPath();
+        TestScene.Boot(dataPath);
+        // Saved progress that can't be read counts as none
+        PlayerPrefs.SetString("CompletedLevels", "not progress");
+        PlayerPrefs.SetString(PlayerProgress.TypeRemarkedRemarks, "not remarks");
+        PlayerPrefs.Save();
+        GameManager gm = TestScene.Boot(dataPath);
 
         Assert.NotNull(gm.GameStateManager);
         Assert.Equal(Game_State.StartMenus, gm.GameStateManager.GameState);
